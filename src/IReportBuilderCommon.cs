@@ -1,7 +1,6 @@
 using System.Reflection;
 using System.Xml;
 using ATSIICore.Report;
-using XRite.Collections;
 namespace Report
 {
     /// <summary>

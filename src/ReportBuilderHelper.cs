@@ -11,14 +11,11 @@ using ATSIICore.OutputGenerator;
 using System.Data.SqlClient;
 using XRite.Utility.DB;
 using ATSIICore.Util;
-using XRite.Utility.Collections;
 using ATSIICore.Report;
 using ATSIICore.Standards.G7;
 using XRite.ColorEnumerations;
-using ATSIICore.Standards.ISO_12643;
 using XRite.Utility.Colors;
 using XRite.Localization;
-using ATSIICore.Exceptions;
 
 namespace Report
 {
@@ -1168,6 +1165,7 @@ namespace Report
                                 resultStats[i].maxDelta += sheetStats[i].maxDelta;
                                 resultStats[i].maxMeasured += sheetStats[i].maxMeasured;
                                 resultStats[i].meanDelta += sheetStats[i].meanDelta;
+                                resultStats[i].meanMeasured += sheetStats[i].meanMeasured;
                                 resultStats[i].meanMeasuredLab.L += sheetStats[i].meanMeasuredLab.L;
                                 resultStats[i].meanMeasuredLab.a += sheetStats[i].meanMeasuredLab.a;
                                 resultStats[i].meanMeasuredLab.b += sheetStats[i].meanMeasuredLab.b;
@@ -1193,6 +1191,7 @@ namespace Report
                 resultStats[i].maxDelta /= sheetCount;
                 resultStats[i].maxMeasured /= sheetCount;
                 resultStats[i].meanDelta /= sheetCount;
+                resultStats[i].meanMeasured /= sheetCount;
                 resultStats[i].meanMeasuredLab.L /= sheetCount;
                 resultStats[i].meanMeasuredLab.a /= sheetCount;
                 resultStats[i].meanMeasuredLab.b /= sheetCount;

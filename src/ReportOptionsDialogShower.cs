@@ -2,12 +2,12 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using ATSIICore;
 using ATSIICore.Report.Data;
-using ATSIIPlugIns;
 using Report.ReportOptions;
 using Report.View;
 using XRite.UI;
 using XRite.Utility;
 using XRite.Utility.IniFile;
+using IDlgJobReportOptions = Report.View.IDlgJobReportOptions;
 
 namespace Report
 {

@@ -8,9 +8,7 @@ using ATSIICore.Report;
 using ATSIICore.UI;
 using GenericGUI;
 using AlraLio.Utility.Diagnostics;
-using AlraLio.Utility.Collections;
 using AlraLio.Utility.IniFile;
-using AlraLio.UI;
 
 namespace Report
 {

@@ -126,7 +126,7 @@ namespace Report
 
             AddCurve(graphPane, xBarList, Color.Black, SymbolType.Circle, 7);
             HiLowBarItem item = graphPane.AddHiLowBar(string.Empty, xBarRangeList, Color.Black);
-            item.Bar.Size = 9;
+            // ZedGraph 5.2.1 has no fixed bar size (was 9): the pane's bar settings give the width.
             item.Bar.Fill = new Fill(Color.White, Color.FromArgb(0, 0, 128), 0.0f);
             #endregion Create data sets for the xBar curves
 

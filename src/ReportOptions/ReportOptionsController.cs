@@ -17,7 +17,7 @@ namespace Report.ReportOptions
         protected ReportOptionsController()
         {
         }
-        public ReportOptionsController(IDlgJobReportOptions dlg, ReportOptionsModel model)
+        public ReportOptionsController(View.IDlgJobReportOptions dlg, ReportOptionsModel model)
         {
             this.m_DlgReportOptions = dlg;
             this.m_modelReportOptions = model;
@@ -29,7 +29,7 @@ namespace Report.ReportOptions
         #endregion Constructors
 
         #region Private / Readonly
-        private readonly IDlgJobReportOptions m_DlgReportOptions;
+        private readonly View.IDlgJobReportOptions m_DlgReportOptions;
         private readonly ReportOptionsModel m_modelReportOptions;
         #endregion Private / Readonly
 
