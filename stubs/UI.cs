@@ -19,7 +19,7 @@ namespace XRite.UI
     public enum EFontType { Arial, Courier }
 
     /// <summary>The font that the three font settings of a scalable control stand for.</summary>
-    public static class XRiteFont
+    public static class ScalableFont
     {
         public static Font Create(EFontType type, EFontSize size, EFontStyle style)
         {
@@ -41,9 +41,9 @@ namespace XRite.UI.Scalable.Control
 
         public Color BorderColor { get; set; }
         public bool PaintBorder { get; set; }
-        public EFontSize XRiteFontSize { get { return fontSize; } set { fontSize = value; Font = XRiteFont.Create(fontType, fontSize, fontStyle); } }
-        public EFontStyle XRiteFontStyle { get { return fontStyle; } set { fontStyle = value; Font = XRiteFont.Create(fontType, fontSize, fontStyle); } }
-        public EFontType XRiteFontType { get { return fontType; } set { fontType = value; Font = XRiteFont.Create(fontType, fontSize, fontStyle); } }
+        public EFontSize XRiteFontSize { get { return fontSize; } set { fontSize = value; Font = ScalableFont.Create(fontType, fontSize, fontStyle); } }
+        public EFontStyle XRiteFontStyle { get { return fontStyle; } set { fontStyle = value; Font = ScalableFont.Create(fontType, fontSize, fontStyle); } }
+        public EFontType XRiteFontType { get { return fontType; } set { fontType = value; Font = ScalableFont.Create(fontType, fontSize, fontStyle); } }
 
         protected override void OnPaint(PaintEventArgs e)
         {
@@ -73,9 +73,9 @@ namespace XRite.UI.Scalable.Control
         public bool TextCentered { get; set; }
         public int TextXOffset { get; set; }
         public Color TransparentColor { get; set; }
-        public EFontSize XRiteFontSize { get { return fontSize; } set { fontSize = value; Font = XRiteFont.Create(fontType, fontSize, fontStyle); } }
-        public EFontStyle XRiteFontStyle { get { return fontStyle; } set { fontStyle = value; Font = XRiteFont.Create(fontType, fontSize, fontStyle); } }
-        public EFontType XRiteFontType { get { return fontType; } set { fontType = value; Font = XRiteFont.Create(fontType, fontSize, fontStyle); } }
+        public EFontSize XRiteFontSize { get { return fontSize; } set { fontSize = value; Font = ScalableFont.Create(fontType, fontSize, fontStyle); } }
+        public EFontStyle XRiteFontStyle { get { return fontStyle; } set { fontStyle = value; Font = ScalableFont.Create(fontType, fontSize, fontStyle); } }
+        public EFontType XRiteFontType { get { return fontType; } set { fontType = value; Font = ScalableFont.Create(fontType, fontSize, fontStyle); } }
     }
 
     /// <summary>A button that toggles its Selected state on each click and shows it as a tick.</summary>

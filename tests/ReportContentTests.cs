@@ -9,22 +9,8 @@ namespace Report.Tests
 {
     /// <summary>The rules of the report's content, on the example job and small jobs of the tests' own.</summary>
     [TestFixture]
-    public class ReportContentTests
+    public class ReportContentTests : DatabaseFixture
     {
-        private TestDatabase database;
-
-        [SetUp]
-        public void StartDatabase()
-        {
-            database = new TestDatabase();
-        }
-
-        [TearDown]
-        public void StopDatabase()
-        {
-            database.Dispose();
-        }
-
         private static XmlDocument BuildReport(int jobId)
         {
             ReportBuilder builder = new ReportBuilder(new DBJobInformationDataSource(), new DBJobReportDataSource(), new JobColorResultsAverager(), new JobColorResultCalculator());

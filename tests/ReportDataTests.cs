@@ -9,22 +9,8 @@ namespace Report.Tests
 {
     /// <summary>The job data that ReportBuilderHelper reads through the SQL Server stand-in.</summary>
     [TestFixture]
-    public class ReportDataTests
+    public class ReportDataTests : DatabaseFixture
     {
-        private TestDatabase database;
-
-        [SetUp]
-        public void StartDatabase()
-        {
-            database = new TestDatabase();
-        }
-
-        [TearDown]
-        public void StopDatabase()
-        {
-            database.Dispose();
-        }
-
         internal static Set AllAttributes()
         {
             Set attributes = new Set();

@@ -88,4 +88,22 @@ namespace Report.Tests
             base.Dispose();
         }
     }
+
+    /// <summary>A fixture whose every test runs against a new TestDatabase.</summary>
+    public abstract class DatabaseFixture
+    {
+        private TestDatabase database;
+
+        [SetUp]
+        public void StartDatabase()
+        {
+            database = new TestDatabase();
+        }
+
+        [TearDown]
+        public void StopDatabase()
+        {
+            database.Dispose();
+        }
+    }
 }
