@@ -48,10 +48,10 @@ namespace Report
             // The model gets a copy, so selections made in the dialog never alter the caller's
             // availableAttributes; each Show starts from the same set.
             reportOptionsModel.InitAttributeInfo(new Dictionary<EAttributeType, bool>(availableAttributes));
-            // The model is reset to true while the dialog checkbox is set from the ini file;
+            // The model starts from the value the dialog checkbox is given from the ini file;
             // DisplayReport reads the model after the dialog closes.
-            reportOptionsModel.OpenFileInBrowser = true;
-            dlgJobReportOptions.OpenFileInBrowser = GetOpenFileInBrowserFromIniFile();
+            reportOptionsModel.OpenFileInBrowser = GetOpenFileInBrowserFromIniFile();
+            dlgJobReportOptions.OpenFileInBrowser = reportOptionsModel.OpenFileInBrowser;
             return (((IShowDialog)dlgJobReportOptions).ShowDialog(owner) == DialogResult.OK);
         }
 

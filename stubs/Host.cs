@@ -123,7 +123,11 @@ namespace AlraLio.Utility.Diagnostics
             open = (sender, e) =>
             {
                 Application.Idle -= open;
-                Process.Start(new ProcessStartInfo(fileSpec) { UseShellExecute = true });
+                // Mono cannot shell-execute a document on Unix, so the desktop's opener gets it there.
+                if (Environment.OSVersion.Platform == PlatformID.Unix)
+                    Process.Start("xdg-open", "\"" + fileSpec + "\"");
+                else
+                    Process.Start(new ProcessStartInfo(fileSpec) { UseShellExecute = true });
             };
             Application.Idle += open;
         }

@@ -71,6 +71,22 @@ namespace Report.Tests
         }
 
         [Test]
+        public void ShowingTheSameDialogAgainKeepsTheIniChoiceInTheModel()
+        {
+            using (new TestSettings("[Report]", "OpenFileInBrowser=false"))
+            {
+                FrmReportOptions form = new FrmReportOptions();
+                ReportOptionsDialogShower shower = NewShower(form);
+                System.Action generate = () => TestSettings.Find<Button>(form, "_btnGenerateReport").PerformClick();
+                TestSettings.WhenShown(form, generate, generate);
+
+                Assert.IsTrue(shower.Show());
+                Assert.IsTrue(shower.Show());
+                Assert.IsFalse(shower.DisplayReport);
+            }
+        }
+
+        [Test]
         public void OtherVersionsDialogFillsItsPanelAndRaisesItsEvents()
         {
             DlgReportOptions dialog = new DlgReportOptions(ResourceBundleReport.GetResourceBundle());
