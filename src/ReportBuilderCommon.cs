@@ -228,9 +228,11 @@ namespace Report
                 string imageFolder = structureBuilder.ImageFolderAbsolute;
 
                 string iconPath = fileUtility.CombinePath(imageFolder, resources.GetTranslatedString("logoFile"));
-                Stream ms = systemHelper.GetResourceStreamFromAssembly(assembly, resourceName);
-                Image bitmap = systemHelper.CreateBitmap(ms);
-                systemHelper.SaveImage(bitmap, iconPath);
+                using (Stream ms = systemHelper.GetResourceStreamFromAssembly(assembly, resourceName))
+                using (Image bitmap = systemHelper.CreateBitmap(ms))
+                {
+                    systemHelper.SaveImage(bitmap, iconPath);
+                }
             }
             catch
             {

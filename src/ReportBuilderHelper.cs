@@ -330,6 +330,9 @@ namespace Report
             _isG7 = false;
             _isISO = false;
             _isPL = false;
+            _isNP = false;
+            HasFrontData = true;
+            HasBackData = true;
 
             // The front side is read first. _isNP is then taken from the front row when it exists
             // and from the back row otherwise.
@@ -510,7 +513,7 @@ namespace Report
             computationElement.AppendChild( CreateValueElement("KeysOut", colorResult.KeysOut.ToString()));
             // This shows keys out as a whole percentage. For example, 1 out of 3 keys is shown as
             // "33".
-            computationElement.AppendChild( CreateValueElement("PercentOut", String.Format("{0:f0}", (((double)colorResult.KeysOut / (double)colorResult.TotalKeys) * 100f))));
+            computationElement.AppendChild( CreateValueElement("PercentOut", String.Format("{0:f0}", colorResult.TotalKeys == 0 ? 0 : (((double)colorResult.KeysOut / (double)colorResult.TotalKeys) * 100f))));
             if (totals)
             {
                 // A mean of delta values across different colors is not reported for totals.
@@ -806,7 +809,7 @@ namespace Report
                 // last sheet by scan time.
                 if(CurrentG7Sheet > 0 && CurrentG7Sheet <= productionSheets.Count)
                     lastSheet.Add(productionSheets[CurrentG7Sheet - 1]);
-                else
+                else if (productionSheets.Count > 0)
                     lastSheet.Add(productionSheets[productionSheets.Count - 1]);
                 productionSheets = lastSheet;
             }
@@ -1130,7 +1133,7 @@ namespace Report
                 productionSheets = GetG7SpecialSheet();
                 if (CurrentG7Sheet > 0 && CurrentG7Sheet <= productionSheets.Count)
                     lastSheet.Add(productionSheets[CurrentG7Sheet - 1]);
-                else
+                else if (productionSheets.Count > 0)
                     lastSheet.Add(productionSheets[productionSheets.Count - 1]);
                 productionSheets = lastSheet;
             }
@@ -1140,8 +1143,8 @@ namespace Report
             }
             foreach (ProductionSheet sheet in productionSheets)
             {
-                // A sheet that yields null statistics is skipped entirely and does not count
-                // towards the divisor.
+                // A sheet that yields null statistics, or a list of another length than the first
+                // sheet's, is skipped entirely and does not count towards the divisor.
                 List<ColorAttributeStatistics> sheetStats = dBSheetStatistics.Calculate(_jobID, isFront, sheet._sheetNumber, _attributes);
                 if (sheetStats != null)
                 {
@@ -1177,6 +1180,10 @@ namespace Report
                                 resultStats[i].totalCount += sheetStats[i].totalCount;
                                 resultStats[i].failCount += sheetStats[i].failCount;
                             }
+                        }
+                        else
+                        {
+                            sheetCount--;
                         }
                     }
                 }
@@ -1560,9 +1567,9 @@ namespace Report
                 match = neutralPattern.Match(stats.colorName);
                 if (match.Success)
                 {
-                    // Only the two characters after the underscore are parsed. For example, "_50%"
-                    // gives 50.
-                    int.TryParse(match.ToString().Substring(1,2), out cmyk[0]);
+                    // The digits between the underscore and the percent sign are parsed. For example,
+                    // "_50%" gives 50.
+                    int.TryParse(match.ToString().Substring(1, match.Length - 2), out cmyk[0]);
                     EG7GrayBalancePatch patchType = G7Utility.GetNeutralTintPatchType(cmyk[0]);
                     switch (patchType)
                     {
@@ -1675,9 +1682,13 @@ namespace Report
                 {
                     CreateAttributeElement(_frontElement, stats);
                 }
-                // These close the G7 groups with a 100-tone entry using the fixed targets shown.
-                // The entry is written only if at least one entry of that group appeared on this
-                // side.
+                // These close a CTV block still open at the side's end with its 100-target entry,
+                // and the G7 groups with a 100-tone entry using the fixed targets shown. A G7
+                // entry is written only if at least one entry of that group appeared on this side.
+                if (_CTVCount > 0)
+                {
+                    CreateCTVSpecialElement(_frontElement, _lastDisplayName, 100);
+                }
                 if (_G7CMYCount > 0)
                 {
                     CreateG7SpecialElement(_frontElement, "G7CMY", "", "", 100, 1.40);
@@ -1696,6 +1707,10 @@ namespace Report
                 foreach (ColorAttributeStatistics stats in _backJobStats)
                 {
                     CreateAttributeElement(_backElement, stats);
+                }
+                if (_CTVCount > 0)
+                {
+                    CreateCTVSpecialElement(_backElement, _lastDisplayName, 100);
                 }
                 if (_G7CMYCount > 0)
                 {

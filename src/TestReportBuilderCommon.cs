@@ -329,6 +329,8 @@ namespace Report
             Bitmap bm = new Bitmap(1, 1);
             Expect.Call(systemHelper.CreateBitmap(ms)).Return(bm);
             systemHelper.SaveImage(bm, "iconPath");
+            // The stream is closed once the image is saved.
+            ms.Close();
             
             ReplayAndVerify(() =>
             {

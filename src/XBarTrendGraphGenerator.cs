@@ -152,7 +152,8 @@ namespace Report
 
             graphPane.YAxis.MajorGrid.IsZeroLine = false;
 
-            // Enable the scaling events for the x-axis
+            // Enable the scaling events for the x-axis, once, as the pane is reused for each chart
+            graphPane.XAxis.ScaleFormatEvent -= new Axis.ScaleFormatHandler(XAxisScaledLabels);
             graphPane.XAxis.ScaleFormatEvent += new Axis.ScaleFormatHandler(XAxisScaledLabels);
 
             // Change the color of the OK sheet

@@ -73,6 +73,10 @@ namespace Report.Tests
             Assert.IsTrue(helper.HasFrontData);
             Assert.IsFalse(helper.HasBackData);
             Assert.IsFalse(helper.BackElement.HasChildNodes);
+
+            // The same helper, reused for the two-sided example job, has its back side again.
+            helper.InitReport(1, AllAttributes());
+            Assert.IsTrue(helper.HasBackData);
         }
     }
 }
