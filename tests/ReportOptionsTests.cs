@@ -36,7 +36,7 @@ namespace Report.Tests
                 bool startedTicked = true, displayBeforeTick = true;
                 TestSettings.WhenShown(form, () =>
                 {
-                    Checkbox check = TestSettings.Find<Checkbox>(form, "m_CbxAutoScale");
+                    Checkbox check = TestSettings.Find<Checkbox>(form, "m_CbxLaunchPDF");
                     startedTicked = check.IsChecked;
                     displayBeforeTick = shower.DisplayReport;
                     check.IsChecked = true;
@@ -61,7 +61,7 @@ namespace Report.Tests
                 bool startedTicked = false;
                 TestSettings.WhenShown(form, () =>
                 {
-                    startedTicked = TestSettings.Find<Checkbox>(form, "m_CbxAutoScale").IsChecked;
+                    startedTicked = TestSettings.Find<Checkbox>(form, "m_CbxLaunchPDF").IsChecked;
                     TestSettings.Find<Button>(form, "closeButton").PerformClick();
                 });
 

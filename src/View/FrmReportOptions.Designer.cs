@@ -27,7 +27,7 @@ namespace Report.View
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(FrmReportOptions));
             this._btnGenerateReport = new BtnAction();
             this._lblLaunchPDF = new ScalableLabel();
-            this.m_CbxAutoScale = new Checkbox();
+            this.m_CbxLaunchPDF = new Checkbox();
             this.SuspendLayout();
             // 
             // _btnGenerateReport
@@ -61,17 +61,17 @@ namespace Report.View
             this._lblLaunchPDF.XRiteFontStyle = XRite.UI.EFontStyle.Bold;
             this._lblLaunchPDF.XRiteFontType = XRite.UI.EFontType.Arial;
             // 
-            // m_CbxAutoScale
+            // m_CbxLaunchPDF
             // 
-            resources.ApplyResources(this.m_CbxAutoScale, "m_CbxAutoScale");
-            this.m_CbxAutoScale.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(196)))), ((int)(((byte)(204)))), ((int)(((byte)(210)))));
-            this.m_CbxAutoScale.BackGroundImageSelected = null;
-            this.m_CbxAutoScale.BackGroundImageUnSelected = null;
-            this.m_CbxAutoScale.IsChecked = true;
-            this.m_CbxAutoScale.IsEnabled = true;
-            this.m_CbxAutoScale.Name = "m_CbxAutoScale";
-            this.m_CbxAutoScale.Selected = false;
-            this.m_CbxAutoScale.CheckBoxCheckedChanged += new System.Action<bool>(OnOpenInPdfCheckChanged);
+            resources.ApplyResources(this.m_CbxLaunchPDF, "m_CbxLaunchPDF");
+            this.m_CbxLaunchPDF.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(196)))), ((int)(((byte)(204)))), ((int)(((byte)(210)))));
+            this.m_CbxLaunchPDF.BackGroundImageSelected = null;
+            this.m_CbxLaunchPDF.BackGroundImageUnSelected = null;
+            this.m_CbxLaunchPDF.IsChecked = true;
+            this.m_CbxLaunchPDF.IsEnabled = true;
+            this.m_CbxLaunchPDF.Name = "m_CbxLaunchPDF";
+            this.m_CbxLaunchPDF.Selected = false;
+            this.m_CbxLaunchPDF.CheckBoxCheckedChanged += new System.Action<bool>(OnOpenInPdfCheckChanged);
             // 
             // FrmReportOptions
             // 
@@ -80,11 +80,11 @@ namespace Report.View
             resources.ApplyResources(this, "$this");
             this.CloseVisible = true;
             this.Controls.Add(this._lblLaunchPDF);
-            this.Controls.Add(this.m_CbxAutoScale);
+            this.Controls.Add(this.m_CbxLaunchPDF);
             this.Controls.Add(this._btnGenerateReport);
             this.Name = "FrmReportOptions";
             this.Controls.SetChildIndex(this._btnGenerateReport, 0);
-            this.Controls.SetChildIndex(this.m_CbxAutoScale, 0);
+            this.Controls.SetChildIndex(this.m_CbxLaunchPDF, 0);
             this.Controls.SetChildIndex(this._lblLaunchPDF, 0);
             this.ResumeLayout(false);
             this.PerformLayout();
@@ -96,6 +96,6 @@ namespace Report.View
         private System.ComponentModel.IContainer components;
         private BtnAction _btnGenerateReport;
         private ScalableLabel _lblLaunchPDF;
-        private Checkbox m_CbxAutoScale;
+        private Checkbox m_CbxLaunchPDF;
     }
 }

@@ -41,8 +41,8 @@ namespace Report.View
         /// </summary>
         public virtual bool OpenFileInBrowser
         {
-            get { return m_CbxAutoScale.IsChecked; }
-            set { XRite.Utility.SynchronizedInvokeHelper.ExecuteOnCreateThread(this, () => { m_CbxAutoScale.IsChecked = value; }); }
+            get { return m_CbxLaunchPDF.IsChecked; }
+            set { XRite.Utility.SynchronizedInvokeHelper.ExecuteOnCreateThread(this, () => { m_CbxLaunchPDF.IsChecked = value; }); }
         }
 
         public event System.Action OpenFileBrowserDelegate;
@@ -64,7 +64,7 @@ namespace Report.View
         /// <summary>
         /// The new check state is not passed on. Listeners must read OpenFileInBrowser to get it.
         /// </summary>
-        private void OnOpenInPdfCheckChanged(bool obj)
+        private void OnOpenInPdfCheckChanged(bool isChecked)
         {
             if (this.OpenFileBrowserDelegate != null)
             {
