@@ -548,7 +548,7 @@ namespace Report
             //    Color summary
             //  -------------------
 
-            string colorName = GetDislplayName(colorKey.ColorName);
+            string colorName = GetDisplayName(colorKey.ColorName);
             totalKeysOutForCurrentColor = 0;
             totalKeysForCurrentColor = 0;
 
@@ -570,7 +570,7 @@ namespace Report
 
         //
         //  Get percision display name that may have appened color density or ('1')
-        public string GetDislplayName(string colorName)
+        public string GetDisplayName(string colorName)
         {
             // CreateColorPatchMap must have run first. An unknown color name throws
             // KeyNotFoundException.
@@ -610,20 +610,20 @@ namespace Report
             var section = "ui";
 
             // Density / Solid+Tint+Paper+Extras
-            bool show_degrees = localMachineConfigurationToolIniFile.GetBool(section, "show_attribute_density_solid", true)
+            bool show_density = localMachineConfigurationToolIniFile.GetBool(section, "show_attribute_density_solid", true)
                 | localMachineConfigurationToolIniFile.GetBool(section, "show_attribute_density_tint", true)
                 | localMachineConfigurationToolIniFile.GetBool(section, "show_attribute_density_paper", true)
                 | localMachineConfigurationToolIniFile.GetBool(section, "show_attribute_density_overprint", true)
                 | localMachineConfigurationToolIniFile.GetBool(section, "show_attribute_density_graysolid", true);
 
             // Hue Error / Solid+Overprint
-            bool show_charts = localMachineConfigurationToolIniFile.GetBool(section, "show_attribute_hue_error_solid", true)
+            bool show_hue_error = localMachineConfigurationToolIniFile.GetBool(section, "show_attribute_hue_error_solid", true)
                 | localMachineConfigurationToolIniFile.GetBool(section, "show_attribute_hue_error_overprint", true);
 
             bool show_grayness = localMachineConfigurationToolIniFile.GetBool(section, "show_attribute_grayness_solid", true)
                 | localMachineConfigurationToolIniFile.GetBool(section, "show_attribute_grayness_overprint", true);
 
-            bool show_labx_lab = localMachineConfigurationToolIniFile.GetBool(section, "show_attribute_deltae_lab_solid", true)
+            bool show_lab = localMachineConfigurationToolIniFile.GetBool(section, "show_attribute_deltae_lab_solid", true)
                 | localMachineConfigurationToolIniFile.GetBool(section, "show_attribute_deltae_lab_overprint", true)
                 | localMachineConfigurationToolIniFile.GetBool(section, "show_attribute_deltae_lab_graysolid", true)
                 | localMachineConfigurationToolIniFile.GetBool(section, "show_attribute_deltae_lab_graytint", true);
@@ -640,10 +640,10 @@ namespace Report
                 | localMachineConfigurationToolIniFile.GetBool(section, "show_attribute_deltae_cie2000_graysolid", true)
                 | localMachineConfigurationToolIniFile.GetBool(section, "show_attribute_deltae_cie2000_graytint", true);
 
-            attributesToShow.Add(EAttributeType.attributeTypeDENSITY, show_degrees);
-            attributesToShow.Add(EAttributeType.attributeTypeHUEERROR, show_charts);
+            attributesToShow.Add(EAttributeType.attributeTypeDENSITY, show_density);
+            attributesToShow.Add(EAttributeType.attributeTypeHUEERROR, show_hue_error);
             attributesToShow.Add(EAttributeType.attributeTypeGRAYNESS, show_grayness);
-            attributesToShow.Add(EAttributeType.attributeTypeLAB, show_labx_lab);
+            attributesToShow.Add(EAttributeType.attributeTypeLAB, show_lab);
             attributesToShow.Add(EAttributeType.attributeTypeDELTAECMC, show_deltae_cmc);
             attributesToShow.Add(EAttributeType.attributeTypeDELTAECIE94, show_deltae_cie94);
             attributesToShow.Add(EAttributeType.attributeTypeDELTAECIE2000, show_deltae_cie2000);
@@ -1008,7 +1008,7 @@ namespace Report
         public void CheckJobStatus(string colorName, EAttributeType attributeType, int keysOut)
         {
 
-            // This uses the same patch map lookup as GetDislplayName, so a name not in the map
+            // This uses the same patch map lookup as GetDisplayName, so a name not in the map
             // throws.
             ColorBar.EPatchType colorType = _colorPatch[colorName];
 
@@ -1239,7 +1239,7 @@ namespace Report
                     break;
             }
             string knownColor = FindClosestKnownColor(stats.meanTargetLab);
-            // This stores the chosen display color by ink number. CreateCTVDislayColor later reads
+            // This stores the chosen display color by ink number. CreateCTVDisplayColor later reads
             // it, so a color's DENSITY statistics must be processed before its CTV statistics for
             // the CTV entry to carry a color.
             _inkDisplayColor[inkNumber] = knownColor;
@@ -1247,7 +1247,7 @@ namespace Report
             parent.AppendChild(MakeTextElement(ColorName, knownColor));
         }
 
-        private void CreateCTVDislayColor(XmlElement xmlRoot, string displayNames)
+        private void CreateCTVDisplayColor(XmlElement xmlRoot, string displayName)
         {
             XmlElement parent;
             XmlNodeList nodeList = xmlRoot.GetElementsByTagName("CTV");
@@ -1257,7 +1257,7 @@ namespace Report
             int inkNumber;
             for (inkNumber = 1; inkNumber <= _inkNumber; inkNumber++)
             {
-                if (_inkName[inkNumber] == displayNames)
+                if (_inkName[inkNumber] == displayName)
                     break;
             }
             // No new color is computed here. The CTV entry reuses the display color recorded for
@@ -1267,7 +1267,7 @@ namespace Report
             parent.AppendChild(MakeTextElement(ColorName, knownColor));
         }
 
-        private void CreateTrappingDislayColor(XmlElement xmlRoot, ColorAttributeStatistics stats)
+        private void CreateTrappingDisplayColor(XmlElement xmlRoot, ColorAttributeStatistics stats)
         {
             XmlElement parent;
             XmlNodeList nodeList = xmlRoot.GetElementsByTagName("TRAPPING");
@@ -1784,7 +1784,7 @@ namespace Report
                     {
                         _CTVcolorNumber++;
                         CreateCTVSpecialElement(parent, displayName, 0);
-                        CreateCTVDislayColor(parent, displayName);
+                        CreateCTVDisplayColor(parent, displayName);
                          _lastDisplayName = displayName;
                         _CTVCount++;
                     }
@@ -1812,7 +1812,7 @@ namespace Report
                     break;
                 case "TRAPPING":
                     CreateTrappingElement(xmlAttribute, stats);
-                    CreateTrappingDislayColor(parent, stats);
+                    CreateTrappingDisplayColor(parent, stats);
                     break;
                 case "GRAYBALANCE":
                     CreateGrayBalanceElement(xmlAttribute, stats);
@@ -1920,18 +1920,18 @@ namespace Report
             // format color name by removing the appended density
             // ie Yellow(2.6)
 
-            string darkDisplayName = fullName;
+            string displayName = fullName;
             // Every "(d.d)" density suffix is removed. The pattern is matched again after each
             // removal because Remove shifts the later indexes.
             Regex pattern = new Regex(@"\(\d\.\d\)");
-            Match match = pattern.Match(darkDisplayName);
+            Match match = pattern.Match(displayName);
             while (match.Success)
             {
-                darkDisplayName = darkDisplayName.Remove(match.Index, match.Length);
-                match = pattern.Match(darkDisplayName);
+                displayName = displayName.Remove(match.Index, match.Length);
+                match = pattern.Match(displayName);
             }
 
-            return darkDisplayName;
+            return displayName;
         }
 
         private string ColorBaseName(string fullName)

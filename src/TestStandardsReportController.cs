@@ -42,7 +42,7 @@ namespace Report
         private IJobChooserView jobChooserMock;
         private IEventRaiser jobSelectedEventRaiser;
         private ShowerWaitDialog showerMock;
-        private INIFileFactory initFileFactoryMock;
+        private INIFileFactory iniFileFactoryMock;
         private ReportDataSourceFactory reportDataSourceFactoryMock;
         private IReportBuilder g7ReportBuilderMock;
         private ReportGenerator generatorMock;
@@ -64,7 +64,7 @@ namespace Report
             dataSourceMock = Mocks.CreateMock<IJobDataSource>();
             // The generator mock is built with "G7Report" as its constructor argument.
             generatorMock = Mocks.CreateMock<ReportGenerator>(@"G7Report");
-            initFileFactoryMock = Mocks.CreateMock<INIFileFactory>();
+            iniFileFactoryMock = Mocks.CreateMock<INIFileFactory>();
             showerMock = Mocks.CreateMock<ShowerWaitDialog>();
             iniMock = Mocks.CreateMock<IFormattedINIFile>();
             g7ReportBuilderMock = Mocks.CreateMock<IReportBuilder>();
@@ -100,7 +100,7 @@ namespace Report
                                                                dataSourceMock,
                                                                @"Some Path",
                                                                generatorMock,
-                                                               initFileFactoryMock,
+                                                               iniFileFactoryMock,
                                                                reportDataSourceFactoryMock,
                                                                g7ReportBuilderMock,
                                                                expectedReportOptions,

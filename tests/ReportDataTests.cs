@@ -58,9 +58,9 @@ namespace Report.Tests
 
             helper.CreateColorPatchMap();
 
-            Assert.AreEqual("Paper", helper.GetDislplayName("Paper(1)"));
-            Assert.AreEqual("Gray Balance 50/40/40", helper.GetDislplayName("Gray_50%_40%_40%"));
-            Assert.AreEqual("Cyan", helper.GetDislplayName("Cyan(1.4)"));
+            Assert.AreEqual("Paper", helper.GetDisplayName("Paper(1)"));
+            Assert.AreEqual("Gray Balance 50/40/40", helper.GetDisplayName("Gray_50%_40%_40%"));
+            Assert.AreEqual("Cyan", helper.GetDisplayName("Cyan(1.4)"));
         }
 
         [Test]
