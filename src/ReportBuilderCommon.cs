@@ -247,7 +247,7 @@ namespace Report
         public IJobInformationRow GetJobInformationRow(bool front)
         {
             // Returns null for the back side when the job has no back row.
-            return (IJobInformationRow)((front ? dataManager.FrontRow : dataManager.BackRow));
+            return front ? dataManager.FrontRow : dataManager.BackRow;
         }
 
         #endregion

@@ -4,7 +4,6 @@ using ATSIICore;
 using ATSIICore.Report.Data;
 using Report.ReportOptions;
 using Report.View;
-using XRite.UI;
 using XRite.Utility;
 using XRite.Utility.IniFile;
 using IDlgJobReportOptions = Report.View.IDlgJobReportOptions;
@@ -52,7 +51,7 @@ namespace Report
             // DisplayReport reads the model after the dialog closes.
             reportOptionsModel.OpenFileInBrowser = GetOpenFileInBrowserFromIniFile();
             dlgJobReportOptions.OpenFileInBrowser = reportOptionsModel.OpenFileInBrowser;
-            return (((IShowDialog)dlgJobReportOptions).ShowDialog(owner) == DialogResult.OK);
+            return (dlgJobReportOptions.ShowDialog(owner) == DialogResult.OK);
         }
 
         public Dictionary<EAttributeType, bool> ReportOptions => reportOptionsModel.GetAttributeTypeToSelectedStateMap();

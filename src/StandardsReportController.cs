@@ -159,8 +159,7 @@ namespace Report
         /// </summary>
         private XmlDocument GetXmlReport(Set attributes)
         {
-            string name = reportGenerator.ReportName;
-            this.reportBuilder.PrepareForReport(name);
+            this.reportBuilder.PrepareForReport(reportGenerator.ReportName);
             return this.reportBuilder.GenerateReport(jobInfo.GetJobID(), attributes);
         }
     }
